@@ -1,0 +1,268 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using ESRI.ArcGIS.Display;
+using stdole;
+
+namespace AnalyzeLayer
+{
+    public class CreateImage
+    {
+        /// <summary>
+        /// Static, so numbering runs across every instance and keeps image file names unique for
+        /// the whole process.
+        /// </summary>
+        private static int imageCount = 0;
+
+        /// <summary>
+        /// Reading this property advances the counter, so each read names a new file; read it once
+        /// per image.
+        /// </summary>
+        public int ImageCount
+        {
+            get
+            {
+                imageCount++;
+                return imageCount;
+            }
+        }
+
+        public string CreateImageFromText(ICharacterMarkerSymbol symbol, string folder)
+        {
+            string imagePath = string.Empty;
+
+            string fontFamily = symbol.Font.Name;
+            int fontSize = Convert.ToInt32(symbol.Size);
+
+            // The bitmap is one pixel smaller than the point size; a symbol size below 2 gives a
+            // zero or negative width and the Bitmap constructor throws.
+            int width = Convert.ToInt32(symbol.Size) - 1;
+            int height = Convert.ToInt32(symbol.Size) - 1;
+
+            Bitmap bitmap = new Bitmap(width, height);
+            Graphics graphics = Graphics.FromImage(bitmap);
+
+            String characterMarker = Convert.ToChar(symbol.CharacterIndex).ToString();
+
+            Font font = new Font(fontFamily, fontSize);
+
+            imagePath = folder + "\\image_" + ImageCount.ToString() + ".png";
+
+            Color backgroundColor = Color.White;
+            Color textColor = GetColorFromCharacterMarkerSymbol(symbol);
+
+            SolidBrush backgroundBrush = new SolidBrush(backgroundColor);
+            SolidBrush textColorBrush = new SolidBrush(textColor);
+            Rectangle ImageSize = new Rectangle(new Point(0, 0), new Size(width, height));
+            StringFormat fmt = new StringFormat(StringFormatFlags.NoClip);
+            StringFormat drawFormat = new StringFormat(fmt);
+
+            graphics.FillRectangle(backgroundBrush, ImageSize);
+            // The small negative offset shifts the glyph up and left to fit the bitmap; changing
+            // the size or the font may need a new offset.
+            PointF point = new PointF(-4, -3.0f);
+
+            graphics.DrawString(characterMarker, font, textColorBrush, point);
+
+            // White fill becomes transparent here, which is why a pure white marker colour is
+            // nudged to 254 before drawing.
+            bitmap.MakeTransparent(Color.White);
+            // A failed save is swallowed and the path is still returned, so callers may get a path
+            // to a file that was never written.
+            try
+            {
+                bitmap.Save(imagePath, ImageFormat.Png);
+            }
+            catch (Exception exception)
+            {
+                string exceptionMessage = exception.ToString();
+            }
+
+            return imagePath;
+        }
+
+        public string ExtractImage(IPictureMarkerSymbol symbol, string folder)
+        {
+            if (symbol == null) throw new ArgumentNullException("symbol");
+
+            IPictureDisp disp = symbol.Picture as IPictureDisp;
+            IntPtr hbitmap = (IntPtr)disp.Handle;
+            Bitmap bitmap = Bitmap.FromHbitmap(hbitmap);
+
+            // Pixels matching the transparency colour are cleared before saving.
+            if (symbol.BitmapTransparencyColor != null)
+            {
+                bitmap.MakeTransparent(Color.FromArgb(symbol.BitmapTransparencyColor.RGB));
+            }
+
+            string imagePath = folder + "\\image_" + ImageCount + ".png";
+            bitmap.Save(imagePath, ImageFormat.Png);
+
+            return imagePath;
+        }
+
+        public string ExtractImage(IPictureFillSymbol symbol, string folder)
+        {
+            string imgPath = string.Empty;
+
+            Color transparencyColor = MsColorFromESRI(symbol.BitmapTransparencyColor);
+            Color backgroundColor = MsColorFromESRI(symbol.BackgroundColor);
+
+            string transparencyColorHex = GetColorString(symbol.BitmapTransparencyColor);
+            string bgColorhex = GetColorString(symbol.BackgroundColor);
+
+            IPictureDisp disp = symbol.Picture as IPictureDisp;
+            IntPtr hbitmap = (IntPtr)disp.Handle;
+            Bitmap bitmap = Bitmap.FromHbitmap(hbitmap);
+
+            // White pixels are repainted in the background colour, and black ones in the symbol
+            // colour, before transparency is applied, so a transparency colour of white or black
+            // matches the repainted pixels no longer.
+            if (!(backgroundColor.ToArgb() == Color.White.ToArgb()))
+            {
+                bitmap = ChangeColor(bitmap, Color.White, backgroundColor);
+            }
+            if (symbol.Color != null)
+            {
+                bitmap = ChangeColor(bitmap, Color.Black, MsColorFromESRI(symbol.Color));
+            }
+
+            bitmap.MakeTransparent(transparencyColor);
+
+            imgPath = folder + "\\image_" + ImageCount.ToString() + ".png";
+            bitmap.Save(imgPath, ImageFormat.Png);
+            return imgPath;
+        }
+
+        public string ExtractImage(IPictureLineSymbol symbol, string folder)
+        {
+            string imgPath = string.Empty;
+
+            Color transparencyColor = MsColorFromESRI(symbol.BitmapTransparencyColor);
+            Color backgroundColor = MsColorFromESRI(symbol.BackgroundColor);
+
+            IPictureDisp disp = symbol.Picture as IPictureDisp;
+            IntPtr hbitmap = (IntPtr)disp.Handle;
+            Bitmap bitmap = Bitmap.FromHbitmap(hbitmap);
+            imgPath = folder + "\\image_" + ImageCount.ToString() + ".png";
+            bitmap.Save(imgPath, ImageFormat.Png);
+            return imgPath;
+        }
+
+        private static string PadDigits(string value)
+        {
+            string retVal = value;
+            // A single hex digit gets a leading zero, so 10 becomes "0A" and every channel stays
+            // two digits wide.
+            if (retVal.Length == 1)
+            {
+                retVal = retVal.Insert(0, "0");
+            }
+
+            return retVal;
+        }
+
+        private Color MsColorFromESRI(IColor color)
+        {
+            IRgbColor rgb = new RgbColorClass();
+            rgb.RGB = color.RGB;
+
+            int red = rgb.Red;
+            int green = rgb.Green;
+            int blue = rgb.Blue;
+
+            return Color.FromArgb(red, green, blue);
+        }
+
+        private string GetColorString(IColor color)
+        {
+            string colorString;
+            // A null colour and a fully transparent colour both give an empty string.
+            if (color == null)
+            {
+                colorString = string.Empty;
+            }
+            else if (color.Transparency == 0)
+            {
+                colorString = string.Empty;
+            }
+            else
+            {
+                IRgbColor rgb = new RgbColorClass();
+                rgb.RGB = color.RGB;
+
+                string red = PadDigits(rgb.Red.ToString("X"));
+                string green = PadDigits(rgb.Green.ToString("X"));
+                string blue = PadDigits(rgb.Blue.ToString("X"));
+
+                colorString = "#" + red + green + blue;
+            }
+
+            return colorString;
+        }
+
+        private Color GetColorFromCharacterMarkerSymbol(ICharacterMarkerSymbol markerSymbol)
+        {
+            IRgbColor rgb = new RgbColorClass();
+            rgb.RGB = markerSymbol.Color.RGB;
+
+            int red = rgb.Red;
+            int green = rgb.Green;
+            int blue = rgb.Blue;
+
+            //To prevent background color becomes white
+            if (red == 255 && green == 255 && blue == 255)
+            {
+                red = 254;
+                green = 254;
+                blue = 254;
+            }
+
+            // The symbol's Transparency value is used as the alpha channel.
+            int alpha = markerSymbol.Color.Transparency;
+
+            Color color = Color.FromArgb(alpha, red, green, blue);
+            return color;
+        }
+
+        private Bitmap ChangeColor(Bitmap oldBitmap, Color oldColor, Color newColor)
+        {
+
+            Rectangle Area = new Rectangle(0, 0, oldBitmap.Width, oldBitmap.Height);
+            Bitmap CloneBitmap;
+           
+            // GetPixel and SetPixel need a non-indexed format, so indexed bitmaps are copied as
+            // 32-bit ARGB first.
+            if (oldBitmap.PixelFormat.ToString().Contains("Index"))
+            {
+                 CloneBitmap = oldBitmap.Clone(Area, PixelFormat.Format32bppArgb);
+            }
+            else
+            {
+                 CloneBitmap = oldBitmap.Clone(Area, oldBitmap.PixelFormat);
+            }
+
+            int oldColorValue = oldColor.ToArgb();
+            int newColorValue = newColor.ToArgb();
+
+            for (int x = 0; x < CloneBitmap.Width; x++)
+            {
+                for (int y = 0; y < CloneBitmap.Height; y++)
+                {
+                    Color pixelColor = CloneBitmap.GetPixel(x, y);
+                    int pixelColorValue = pixelColor.ToArgb();
+
+                    // Only exact ARGB matches are replaced; near colours and antialiased edges
+                    // keep their value.
+                    if (pixelColorValue == oldColorValue)
+                    {
+                        CloneBitmap.SetPixel(x, y, newColor);
+                    }
+                }
+            }
+
+            // A new bitmap is returned and the source is left as it was.
+            return CloneBitmap;
+        }
+    }
+}

@@ -1,0 +1,64 @@
+using System;
+using GalaSoft.MvvmLight.Ioc;
+using GalaSoft.MvvmLight.Messaging;
+using GalriTia.Model;
+using GalriTia.Properties;
+using Utilities;
+
+namespace GalriTia.Publish
+{
+    public class AnalyzeLayerEventArgs : EventArgs
+    {
+        public bool Success { get; set;}
+        public string Result { get; set; }
+    }
+
+    /// <summary>
+    /// Runs AnalyzeLayer.Analyze on a background task and reports the outcome through
+    /// AnalyzeLayerExecuted.
+    /// </summary>
+    public class LayerAnalyzer
+    {
+        #region Properties
+
+        private ILogger logger;
+        private DirectoryManager directoryManager;
+
+        #endregion Properties
+
+        #region Constructors
+
+        public LayerAnalyzer()
+        {
+            logger = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<ILogger>();
+            directoryManager = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<DirectoryManager>();
+        }
+
+        #endregion Constructors
+
+        #region Public Methods
+
+        public event EventHandler<AnalyzeLayerEventArgs> AnalyzeLayerExecuted;
+
+        public void AnalyzeLayerAsync(string layerName, string tempDir)
+        {
+            // Analyze the features in the layer
+            var task = System.Threading.Tasks.Task.Factory.StartNew(() => new AnalyzeLayer.AnalyzeLayer(logger, tempDir).Analyze(layerName), System.Threading.Tasks.TaskCreationOptions.None);
+            // The event fires only when Analyze returns normally. If it throws, no event is
+            // raised. Success is true only for a return code of 0, and Result is left unset.
+            // Handlers may run off the UI thread.
+            task.ContinueWith(previousTask =>
+                {
+                    if (this.AnalyzeLayerExecuted != null)
+                    {
+                        var code = previousTask.Result;
+                        var eventArgs = new AnalyzeLayerEventArgs() { Success = code == 0 };
+                        this.AnalyzeLayerExecuted(this, eventArgs);
+                    }
+                }, System.Threading.Tasks.TaskContinuationOptions.OnlyOnRanToCompletion
+            );
+        }
+
+        #endregion Public Methods
+    }
+}
