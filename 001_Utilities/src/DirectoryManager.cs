@@ -18,8 +18,8 @@ namespace Utilities
         public DirectoryManager()
         {
             // Reads the machine-scoped variable, not the per-user one, so every user shares the
-            // same root.
-            rootDir = Path.Combine(System.Environment.GetEnvironmentVariable("temp", EnvironmentVariableTarget.Machine), "PelroNex");
+            // same root; where it is not set, the user's temp folder is used.
+            rootDir = Path.Combine(System.Environment.GetEnvironmentVariable("temp", EnvironmentVariableTarget.Machine) ?? Path.GetTempPath(), "PelroNex");
 
             // Each new instance wipes the whole root, including temp folders made by any earlier
             // instance, before recreating it.
