@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.IO;
 using ESRI.ArcGIS.Display;
 using stdole;
 
@@ -71,7 +72,7 @@ namespace AnalyzeLayer
             // to a file that was never written.
             try
             {
-                bitmap.Save(imagePath, ImageFormat.Png);
+                SavePng(bitmap, imagePath);
             }
             catch (Exception exception)
             {
@@ -92,11 +93,11 @@ namespace AnalyzeLayer
             // Pixels matching the transparency colour are cleared before saving.
             if (symbol.BitmapTransparencyColor != null)
             {
-                bitmap.MakeTransparent(Color.FromArgb(symbol.BitmapTransparencyColor.RGB));
+                bitmap.MakeTransparent(MsColorFromESRI(symbol.BitmapTransparencyColor));
             }
 
             string imagePath = folder + "\\image_" + ImageCount + ".png";
-            bitmap.Save(imagePath, ImageFormat.Png);
+            SavePng(bitmap, imagePath);
 
             return imagePath;
         }
@@ -130,7 +131,7 @@ namespace AnalyzeLayer
             bitmap.MakeTransparent(transparencyColor);
 
             imgPath = folder + "\\image_" + ImageCount.ToString() + ".png";
-            bitmap.Save(imgPath, ImageFormat.Png);
+            SavePng(bitmap, imgPath);
             return imgPath;
         }
 
@@ -145,8 +146,20 @@ namespace AnalyzeLayer
             IntPtr hbitmap = (IntPtr)disp.Handle;
             Bitmap bitmap = Bitmap.FromHbitmap(hbitmap);
             imgPath = folder + "\\image_" + ImageCount.ToString() + ".png";
-            bitmap.Save(imgPath, ImageFormat.Png);
+            SavePng(bitmap, imgPath);
             return imgPath;
+        }
+
+        /// <summary>
+        /// The file is opened through a FileStream, which resolves the path as every other file of
+        /// the add-in; Bitmap.Save with a path hands it to GDI+ as written.
+        /// </summary>
+        private static void SavePng(Bitmap bitmap, string path)
+        {
+            using (var stream = new FileStream(path, FileMode.Create))
+            {
+                bitmap.Save(stream, ImageFormat.Png);
+            }
         }
 
         private static string PadDigits(string value)
