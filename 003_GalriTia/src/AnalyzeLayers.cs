@@ -6,8 +6,8 @@ using Utilities;
 using ESRI.ArcGIS.ArcMapUI;
 using System.Diagnostics;
 using ESRI.ArcGIS.Geoprocessing;
-//Microsoft.Practices.ServiceLocation is need for the ILogger support
-using Microsoft.Practices.ServiceLocation;
+//CommonServiceLocator is need for the ILogger support
+using CommonServiceLocator;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
 
@@ -27,7 +27,7 @@ namespace GalriTia
         /// </summary>
         public AnalyzeLayers()
         {
-            logger = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<Utilities.ILogger>();
+            logger = CommonServiceLocator.ServiceLocator.Current.GetInstance<Utilities.ILogger>();
         }
 
         /// <summary>
@@ -116,7 +116,7 @@ namespace GalriTia
         /// <param name="name">Layer name to find</param>
         /// <param name="layer">Layer to validate against the search criteria</param>
         /// <returns>Return the current layer or null for no match</returns>
-        private ILayer FindMatchingLayer(string name, ILayer layer)
+        internal static ILayer FindMatchingLayer(string name, ILayer layer)
         {
             // Feature layers are tested before composites, so a layer that is both is matched on
             // its own name and its sublayers are never searched.

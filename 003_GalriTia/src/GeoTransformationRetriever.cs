@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Utilities;
 
 namespace GalriTia

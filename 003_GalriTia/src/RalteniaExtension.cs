@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using CommonServiceLocator;
 using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.Desktop.AddIns;
 using ESRI.ArcGIS.Framework;
@@ -62,6 +63,32 @@ namespace GalriTia
             // the window is shown.
             ArcMap.Application.CurrentTool = null;
             this.mainWindowParent.Show(true);
+        }
+
+        /// <summary>
+        /// Run by the host when the extension loads. The view model locator's static constructor
+        /// sets ServiceLocator.Current, which the logger comes from, so it runs first.
+        /// </summary>
+        protected override void OnStartup()
+        {
+            try
+            {
+                new ViewModelLocator();
+                _logger = ServiceLocator.Current.GetInstance<ILogger>();
+                mainWindowParent = ArcMap.DockableWindowManager.GetDockableWindow(ThisAddIn.IDs.MainDockableWindow.ToUID());
+                mainWindow = AddIn.FromID<MainDockableWindow.AddinImpl>(ThisAddIn.IDs.MainDockableWindow).DockableWindow;
+
+                var events = ArcMap.Events;
+                events.BeforeCloseDocument += OnBeforeCloseDocument;
+                events.MapsChanged += OnMapLoaded;
+                events.OpenDocument += () => { OnMapLoaded(); return false; };
+                events.NewDocument += () => { OnMapLoaded(); return false; };
+            } catch (Exception e)
+            {
+                ExceptionDetected = true;
+                if (_logger != null)
+                    _logger.Error("Error starting the extension in function OnStartup()", e);
+            }
         }
 
         protected override void OnShutdown()

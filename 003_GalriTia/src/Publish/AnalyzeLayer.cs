@@ -30,8 +30,8 @@ namespace GalriTia.Publish
 
         public LayerAnalyzer()
         {
-            logger = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<ILogger>();
-            directoryManager = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<DirectoryManager>();
+            logger = CommonServiceLocator.ServiceLocator.Current.GetInstance<ILogger>();
+            directoryManager = CommonServiceLocator.ServiceLocator.Current.GetInstance<DirectoryManager>();
         }
 
         #endregion Constructors

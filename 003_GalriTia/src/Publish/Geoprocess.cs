@@ -38,7 +38,7 @@ namespace GalriTia.Publish
             _geoprocessor.ToolExecuting += GeoprocessingToolExecuting;
             _geoprocessor.ProgressChanged += GeoprocessingProgressChanged;
             _geoprocessor.MessagesCreated += GeoprocessingMessagesCreated;
-            _logger = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<ILogger>();
+            _logger = CommonServiceLocator.ServiceLocator.Current.GetInstance<ILogger>();
         }
 
         #endregion Constructors

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using ESRI.ArcGIS.Carto;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Utilities;
 
 namespace GalriTia.Publish

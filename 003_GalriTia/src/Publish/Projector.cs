@@ -1,7 +1,7 @@
 using Utilities;
 using ESRI.ArcGIS.DataManagementTools;
 using System;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace GalriTia.Publish
 {

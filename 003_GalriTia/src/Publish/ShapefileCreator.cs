@@ -2,7 +2,7 @@ using ESRI.ArcGIS.ConversionTools;
 using Utilities;
 using ESRI.ArcGIS.DataManagementTools;
 using System;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace GalriTia.Publish
 {

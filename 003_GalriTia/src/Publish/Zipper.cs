@@ -2,7 +2,7 @@ using Utilities;
 using System;
 using Ionic.Zip;
 using System.IO;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace GalriTia.Publish
 {

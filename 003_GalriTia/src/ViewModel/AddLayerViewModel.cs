@@ -454,7 +454,7 @@ namespace GalriTia.ViewModel
         /// <summary>
         /// Overridden so that every notification also reaches TestPropertyChanged.
         /// </summary>
-        protected override void RaisePropertyChanged(string propertyName)
+        public override void RaisePropertyChanged(string propertyName)
         {
             base.RaisePropertyChanged(propertyName);
             if (TestPropertyChanged != null)

@@ -170,7 +170,7 @@ namespace GalriTia.ViewModel
         /// </summary>
         public void LogOn(string password)
         {
-            ILogger logger = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<ILogger>();
+            ILogger logger = CommonServiceLocator.ServiceLocator.Current.GetInstance<ILogger>();
             logger.Trace("Attempting to log on");
 
             IsAvailable = false;

@@ -347,7 +347,7 @@ namespace GalriTia.ViewModel
 			}
 			// A new collection and handler are created on each opening, so handlers left on
 			// earlier collections do not affect this one.
-			_selectedJallenexLayers.PropertyChanged += delegate {
+			((INotifyPropertyChanged)_selectedJallenexLayers).PropertyChanged += delegate {
 				EnableDisableOkButton();
 			};
 		}

@@ -15,7 +15,7 @@ namespace GalriTia.Web
 
         public HostedDataWebService()
         {
-            this.restClient = new RestClient(Site);
+            this.restClient = new RestClient(Environment.GetEnvironmentVariable("JALLENEX_SITE") ?? Site);
         }
 
         public event EventHandler<CancelJobCompletedEventArgs> CancelJobCompleted;

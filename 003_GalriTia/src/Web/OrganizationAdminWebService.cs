@@ -14,7 +14,7 @@ namespace GalriTia.Web
 
         public OrganizationAdminWebService()
         {
-            this.restClient = new RestClient(Site);
+            this.restClient = new RestClient(Environment.GetEnvironmentVariable("JALLENEX_SITE") ?? Site);
         }
 
         public event EventHandler<GetAllOrganizationsCompletedEventArgs> GetAllOrganizationsCompleted;

@@ -1,9 +1,9 @@
 using System;
 using Utilities;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using GalriTia.Web.Messages;
 using RestSharp;
-using RestSharp.Deserializers;
+using RestSharp.Serialization.Json;
 using System.Net;
 
 namespace GalriTia.Web.EventArgs

@@ -4,24 +4,7 @@
 namespace GalriTia.Web.Messages
 {
     /// <summary>
-    /// Reply to prepareForUpload. Its job_id is the ID passed to the upload and job calls that
-    /// follow.
-    /// </summary>
-    public class PrepareForUploadResponse : WebResponse
-    {
-        public UploadResult data { get; set; }
-    }
-
-    /// <summary>
-    /// Reply to uploadData, in the same shape as the prepare reply.
-    /// </summary>
-    public class UploadDataResponse : WebResponse
-    {
-        public UploadResult data { get; set; }
-    }
-
-    /// <summary>
-    /// Job state shared by the prepare and upload replies. The field names are the server's wire
+    /// Job state in the upload reply. The field names are the server's wire
     /// names.
     /// </summary>
     public class UploadResult
