@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.esriSystem;
@@ -49,7 +50,8 @@ namespace ESRI.ArcGIS.Geoprocessor
     /// Runs tools. Execute runs one and raises ToolExecuting, MessagesCreated, ProgressChanged and
     /// ToolExecuted during the call; ExecuteAsync returns at once and runs it on a worker thread,
     /// which raises them. A tool that can't do its work gives a failed result (esriJobFailed) whose
-    /// messages say why; neither call throws for it. Outputs are not added to the map.
+    /// messages say why; neither call throws for it. A tool the host doesn't have can't be launched:
+    /// both calls throw a COMException. Outputs are not added to the map.
     /// </summary>
     public class Geoprocessor
     {
@@ -65,16 +67,23 @@ namespace ESRI.ArcGIS.Geoprocessor
 
         public IGeoProcessorResult Execute(IGPProcess process, ITrackCancel trackCancel)
         {
-            var result = new GeoProcessorResult(process.ToolName);
+            var result = Launch(process);
             Run(process, result);
             return result;
         }
 
         public IGeoProcessorResult ExecuteAsync(IGPProcess process)
         {
-            var result = new GeoProcessorResult(process.ToolName);
+            var result = Launch(process);
             Task.Run(() => Run(process, result));
             return result;
+        }
+
+        private static GeoProcessorResult Launch(IGPProcess process)
+        {
+            if (!(process is IGPToolRunner))
+                throw new COMException("Tool not available: " + process.ToolName, unchecked((int)0x80004005));
+            return new GeoProcessorResult(process.ToolName);
         }
 
         private void Run(IGPProcess process, GeoProcessorResult result)
@@ -184,10 +193,7 @@ namespace ESRI.ArcGIS.Geoprocessor
             AddMessage("Executing: " + Name + " " + string.Join(" ", parameters.Select(GPTools.Text)), esriGPMessageType.esriGPMessageTypeInformative);
             try
             {
-                var tool = process as IGPToolRunner;
-                if (tool == null)
-                    throw new NotSupportedException("Tool not available: " + Name);
-                tool.Run(this);
+                ((IGPToolRunner)process).Run(this);
                 Status = _cancelled ? esriJobStatus.esriJobCancelled : esriJobStatus.esriJobSucceeded;
                 AddMessage("Succeeded: " + Name, esriGPMessageType.esriGPMessageTypeInformative);
             }

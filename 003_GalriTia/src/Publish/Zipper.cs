@@ -64,7 +64,7 @@ namespace GalriTia.Publish
                          // The extension match is case-sensitive, so ".SLD" or ".PNG" is left out.
                          if (file.Extension == ".sld" || file.Extension == ".png")
                          {
-                             string filePath = dir + "\\" + file.ToString();
+                             string filePath = dir + "\\" + file.Name;
                              zip.AddFile(filePath, "symbology");
                          }
                      }
@@ -82,7 +82,7 @@ namespace GalriTia.Publish
                          if (file.Extension == ".shp" || file.Extension == ".shx" || file.Extension == ".dbf" ||
                              file.Extension == ".prj")
                          {
-                             string filePath = shapeDir + "\\" + file.ToString();
+                             string filePath = shapeDir + "\\" + file.Name;
                              zip.AddFile(filePath, "vector_data");
                              shapefileCount++;
                          }
