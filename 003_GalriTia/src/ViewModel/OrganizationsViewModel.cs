@@ -216,10 +216,6 @@ namespace GalriTia.ViewModel
             }
 
             SubOrganizations = subOrganizations;
-
-            // Sets the parent selection again from the reply, which the setter ignores when it is
-            // null or the same object.
-            SelectedOrganization = usersOrganization;
         }
     }
 }
