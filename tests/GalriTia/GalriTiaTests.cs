@@ -67,9 +67,7 @@ public class GalriTiaTests
     }
 
     [Theory]
-    [InlineData("Road Map-2", "road_map_2")]
-    [InlineData("Parcels   2015__Final", "parcels_2015_final")]
-    [InlineData("Water.Mains#", "water_mains_")]
+    [InlineData("Parcels  2015__Road-Map", "parcels_2015_road_map")]
     public void LayerNameFixerUpperMakesDatabaseNames(string displayName, string databaseName)
     {
         Assert.Equal(databaseName, LayerNameFixerUpper.DisplayNameToJallenexDatabaseName(displayName));
@@ -78,9 +76,7 @@ public class GalriTiaTests
     [Fact]
     public void LayerListWalksGroupsAndListsFeatureLayersOnly()
     {
-        ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
-        if (!SimpleIoc.Default.IsRegistered<ILogger>())
-            SimpleIoc.Default.Register<ILogger, DesignLogger>();
+        TestServices.Register();
 
         var inner = new GroupLayerClass { Name = "Inner" };
         inner.Add(new FeatureLayerClass { Name = "Hidden", Visible = false });

@@ -35,9 +35,7 @@ public class PublishStepsTests : IDisposable
 
     public PublishStepsTests()
     {
-        ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
-        if (!SimpleIoc.Default.IsRegistered<ILogger>()) SimpleIoc.Default.Register<ILogger, DesignLogger>();
-        if (!SimpleIoc.Default.IsRegistered<DirectoryManager>()) SimpleIoc.Default.Register<DirectoryManager>();
+        TestServices.Register();
         _tempDir = ServiceLocator.Current.GetInstance<DirectoryManager>().GetTempDir();
 
         var shapefile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "parcels.shp");

@@ -44,7 +44,7 @@ namespace GalriTia.Web
             key = key ?? string.Empty;
             jobId = jobId ?? string.Empty;
 
-            var req = new RestRequest("index.php", Method.GET);
+            var req = new RestRequest("index.php", Method.GET) { JsonSerializer = new RestSharp.Serialization.Json.JsonSerializer() };
             req.AddParameter("svc", "HostedData");
             req.AddParameter("tsk", "cancelJob");
 
@@ -71,7 +71,7 @@ namespace GalriTia.Web
             key = key ?? string.Empty;
             jobId = jobId ?? string.Empty;
 
-            var req = new RestRequest("index.php", Method.GET);
+            var req = new RestRequest("index.php", Method.GET) { JsonSerializer = new RestSharp.Serialization.Json.JsonSerializer() };
             req.AddParameter("svc", "HostedData");
             req.AddParameter("tsk", "submitJob");
 
@@ -99,7 +99,7 @@ namespace GalriTia.Web
             stagingId = stagingId ?? string.Empty;
             publishedId = publishedId ?? string.Empty;
 
-            var req = new RestRequest("index.php", Method.GET);
+            var req = new RestRequest("index.php", Method.GET) { JsonSerializer = new RestSharp.Serialization.Json.JsonSerializer() };
             req.AddParameter("svc", "HostedData");
             req.AddParameter("tsk", "getLayer");
 
@@ -126,7 +126,7 @@ namespace GalriTia.Web
             key = key ?? string.Empty;
             customerId = customerId ?? string.Empty;
 
-            var req = new RestRequest("index.php", Method.GET);
+            var req = new RestRequest("index.php", Method.GET) { JsonSerializer = new RestSharp.Serialization.Json.JsonSerializer() };
             req.AddParameter("svc", "HostedData");
             req.AddParameter("tsk", "getLayers");
 
@@ -152,7 +152,7 @@ namespace GalriTia.Web
             key = key ?? string.Empty;
             jobId = jobId ?? string.Empty;
 
-            var req = new RestRequest("index.php", Method.GET);
+            var req = new RestRequest("index.php", Method.GET) { JsonSerializer = new RestSharp.Serialization.Json.JsonSerializer() };
             req.AddParameter("svc", "HostedData");
             req.AddParameter("tsk", "getStatus");
 
@@ -178,7 +178,7 @@ namespace GalriTia.Web
             key = key ?? string.Empty;
             jobId = jobId ?? string.Empty;
 
-            var req = new RestRequest("index.php", Method.GET);
+            var req = new RestRequest("index.php", Method.GET) { JsonSerializer = new RestSharp.Serialization.Json.JsonSerializer() };
             req.AddParameter("svc", "HostedData");
             req.AddParameter("tsk", "notifyFinished");
 
@@ -207,7 +207,7 @@ namespace GalriTia.Web
             clientDisplayName = clientDisplayName ?? string.Empty;
             fileFormat = fileFormat ?? string.Empty;
 
-            var req = new RestRequest("index.php", Method.GET);
+            var req = new RestRequest("index.php", Method.GET) { JsonSerializer = new RestSharp.Serialization.Json.JsonSerializer() };
             req.AddParameter("svc", "HostedData");
             req.AddParameter("tsk", "prepareForUpload");
 
@@ -240,7 +240,7 @@ namespace GalriTia.Web
             fileFormat = fileFormat ?? string.Empty;
             filePath = filePath ?? string.Empty;
 
-            var req = new RestRequest("index.php", Method.POST);
+            var req = new RestRequest("index.php", Method.POST) { JsonSerializer = new RestSharp.Serialization.Json.JsonSerializer() };
             req.AddParameter("svc", "HostedData");
             req.AddParameter("tsk", "uploadData");
 

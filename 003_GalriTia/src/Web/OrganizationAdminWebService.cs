@@ -28,7 +28,7 @@ namespace GalriTia.Web
             key = key ?? string.Empty;
             customerId = customerId ?? string.Empty;
 
-            var req = new RestRequest("index.php", Method.GET);
+            var req = new RestRequest("index.php", Method.GET) { JsonSerializer = new RestSharp.Serialization.Json.JsonSerializer() };
             req.AddParameter("svc", "OrganizationAdmin");
             req.AddParameter("tsk", "getAllOrganizations");
 
