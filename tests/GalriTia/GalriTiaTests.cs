@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using CommonServiceLocator;
 using ESRI.ArcGIS.Carto;
-using GalaSoft.MvvmLight.Ioc;
 using GalriTia;
-using GalriTia.Design;
 using GalriTia.Model;
 using GalriTia.Utility;
 using Utilities;

@@ -6,9 +6,6 @@ using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using GalaSoft.MvvmLight.Ioc;
-using CommonServiceLocator;
-using Utilities;
 using Xunit;
 
 [CollectionDefinition("HostedDataServer")]
@@ -19,7 +16,7 @@ public class HostedDataServerCollection : ICollectionFixture<HostedDataServerFix
 /// <summary>
 /// Builds and starts the stand-in hosted-data server (stubs/HostedDataServer) on a free loopback
 /// port, points the add-in's web services at it through JALLENEX_SITE, and registers the logger
-/// that the web replies resolve through ServiceLocator.
+/// that the web replies resolve through the service locator.
 /// </summary>
 public class HostedDataServerFixture : IDisposable
 {

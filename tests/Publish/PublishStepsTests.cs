@@ -11,7 +11,6 @@ using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Framework;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geoprocessor;
-using GalaSoft.MvvmLight.Ioc;
 using GalriTia.Design;
 using GalriTia.Internal;
 using GalriTia.Publish;
