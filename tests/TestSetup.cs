@@ -1,3 +1,5 @@
+using System;
+using System.Threading.Tasks;
 using CommonServiceLocator;
 using GalaSoft.MvvmLight.Ioc;
 using GalriTia.Design;
@@ -18,5 +20,17 @@ public static class TestServices
         ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
         if (!SimpleIoc.Default.IsRegistered<ILogger>()) SimpleIoc.Default.Register<ILogger, DesignLogger>();
         if (!SimpleIoc.Default.IsRegistered<DirectoryManager>()) SimpleIoc.Default.Register<DirectoryManager>();
+    }
+
+    /// <summary>
+    /// Starts a call that answers through a callback or an event, which may come from another
+    /// thread, and waits for its answer.
+    /// </summary>
+    public static T Await<T>(Action<TaskCompletionSource<T>> start)
+    {
+        var answer = new TaskCompletionSource<T>();
+        start(answer);
+        Assert.True(answer.Task.Wait(TimeSpan.FromSeconds(30)), "no answer within 30 seconds");
+        return answer.Task.Result;
     }
 }

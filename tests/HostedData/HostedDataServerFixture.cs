@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using System.Threading.Tasks;
 using Xunit;
 
 [CollectionDefinition("HostedDataServer")]
@@ -61,17 +60,6 @@ public class HostedDataServerFixture : IDisposable
         if (!server.HasExited) server.Kill();
         server.WaitForExit();
         try { Directory.Delete(WorkDir, true); } catch (IOException) { }
-    }
-
-    /// <summary>
-    /// Starts a call of one of the add-in's callback services and waits for its answer.
-    /// </summary>
-    public static T Await<T>(Action<TaskCompletionSource<T>> start)
-    {
-        var answer = new TaskCompletionSource<T>();
-        start(answer);
-        Assert.True(answer.Task.Wait(TimeSpan.FromSeconds(30)), "no answer from the hosted-data server");
-        return answer.Task.Result;
     }
 
     private static Process Run(string file, string arguments) =>

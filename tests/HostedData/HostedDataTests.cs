@@ -10,7 +10,7 @@ using GalriTia.Web;
 using GalriTia.Web.EventArgs;
 using GalriTia.Publish;
 using Xunit;
-using static HostedDataServerFixture;
+using static TestServices;
 using GetStatusResult = GalriTia.Web.Messages.GetStatusResult;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using CommonServiceLocator;
 using ESRI.ArcGIS.ArcMapUI;
 using ESRI.ArcGIS.Carto;
@@ -127,11 +126,11 @@ public class PublishStepsTests : IDisposable
     /// </summary>
     private static GeoprocessExecutedEventArgs Run(Action<EventHandler<GeoprocessExecutedEventArgs>> subscribe, Action start)
     {
-        var completion = new TaskCompletionSource<GeoprocessExecutedEventArgs>();
-        subscribe((sender, e) => completion.TrySetResult(e));
-        start();
-        Assert.True(completion.Task.Wait(TimeSpan.FromSeconds(30)), "The step raised no event");
-        return completion.Task.Result;
+        return TestServices.Await<GeoprocessExecutedEventArgs>(done =>
+        {
+            subscribe((sender, e) => done.TrySetResult(e));
+            start();
+        });
     }
 
     private static ESRI.ArcGIS.Geoprocessing.IGeoProcessorResult Succeeded(GeoprocessExecutedEventArgs e)
