@@ -32,11 +32,17 @@ namespace AnalyzeLayer
                 var layer = layerFile.Layer;
 
                 var analyzeMap = new AnalyzeMap(_logger, new ArcObjectFactory());
-                var symbology = analyzeMap.AnalyzeALayer(layer, layerName, _tempDir);
-
-                // The layer file is closed once the symbology is read, before the style is
-                // written.
-                layerFile.Close();
+                Symbology symbology;
+                // The layer file is closed once the symbology is read, or fails to be read, before
+                // the style is written.
+                try
+                {
+                    symbology = analyzeMap.AnalyzeALayer(layer, layerName, _tempDir);
+                }
+                finally
+                {
+                    layerFile.Close();
+                }
 
                 var sldFile = new SLDFile(_logger);
                 // The style is written to <tempDir>\<layerName>\style.sld, and the folder must

@@ -68,15 +68,20 @@ namespace AnalyzeLayer
             // White fill becomes transparent here, which is why a pure white marker colour is
             // nudged to 254 before drawing.
             bitmap.MakeTransparent(Color.White);
-            // A failed save is swallowed and the path is still returned, so callers may get a path
-            // to a file that was never written.
+            // A failed save reaches the caller, and the drawing objects are released either way.
             try
             {
                 SavePng(bitmap, imagePath);
             }
-            catch (Exception exception)
+            finally
             {
-                string exceptionMessage = exception.ToString();
+                drawFormat.Dispose();
+                fmt.Dispose();
+                textColorBrush.Dispose();
+                backgroundBrush.Dispose();
+                font.Dispose();
+                graphics.Dispose();
+                bitmap.Dispose();
             }
 
             return imagePath;
@@ -106,7 +111,6 @@ namespace AnalyzeLayer
         {
             string imgPath = string.Empty;
 
-            Color transparencyColor = MsColorFromESRI(symbol.BitmapTransparencyColor);
             Color backgroundColor = MsColorFromESRI(symbol.BackgroundColor);
 
             string transparencyColorHex = GetColorString(symbol.BitmapTransparencyColor);
@@ -118,20 +122,29 @@ namespace AnalyzeLayer
 
             // White pixels are repainted in the background colour, and black ones in the symbol
             // colour, before transparency is applied, so a transparency colour of white or black
-            // matches the repainted pixels no longer.
+            // matches the repainted pixels no longer. Each bitmap replaced is released.
             if (!(backgroundColor.ToArgb() == Color.White.ToArgb()))
             {
-                bitmap = ChangeColor(bitmap, Color.White, backgroundColor);
+                Bitmap original = bitmap;
+                bitmap = ChangeColor(original, Color.White, backgroundColor);
+                original.Dispose();
             }
             if (symbol.Color != null)
             {
-                bitmap = ChangeColor(bitmap, Color.Black, MsColorFromESRI(symbol.Color));
+                Bitmap original = bitmap;
+                bitmap = ChangeColor(original, Color.Black, MsColorFromESRI(symbol.Color));
+                original.Dispose();
             }
 
-            bitmap.MakeTransparent(transparencyColor);
+            // Pixels matching the transparency colour, where one is set, are cleared before saving.
+            if (symbol.BitmapTransparencyColor != null)
+            {
+                bitmap.MakeTransparent(MsColorFromESRI(symbol.BitmapTransparencyColor));
+            }
 
             imgPath = folder + "\\image_" + ImageCount.ToString() + ".png";
             SavePng(bitmap, imgPath);
+            bitmap.Dispose();
             return imgPath;
         }
 
@@ -139,12 +152,18 @@ namespace AnalyzeLayer
         {
             string imgPath = string.Empty;
 
-            Color transparencyColor = MsColorFromESRI(symbol.BitmapTransparencyColor);
             Color backgroundColor = MsColorFromESRI(symbol.BackgroundColor);
 
             IPictureDisp disp = symbol.Picture as IPictureDisp;
             IntPtr hbitmap = (IntPtr)disp.Handle;
             Bitmap bitmap = Bitmap.FromHbitmap(hbitmap);
+
+            // Pixels matching the transparency colour, where one is set, are cleared before saving.
+            if (symbol.BitmapTransparencyColor != null)
+            {
+                bitmap.MakeTransparent(MsColorFromESRI(symbol.BitmapTransparencyColor));
+            }
+
             imgPath = folder + "\\image_" + ImageCount.ToString() + ".png";
             SavePng(bitmap, imgPath);
             return imgPath;

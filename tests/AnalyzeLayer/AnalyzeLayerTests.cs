@@ -120,6 +120,21 @@ public class AnalyzeLayerTests : IDisposable
     }
 
     [Fact]
+    public void PictureFillWithoutTransparencyColourKeepsItsPixels()
+    {
+        var bitmap = new Bitmap(1, 1);
+        bitmap.SetPixel(0, 0, Color.FromArgb(200, 10, 30));
+        var fill = new PictureFillSymbolClass { Picture = new StdPictureClass(bitmap), BackgroundColor = Rgb(255, 255, 255) };
+
+        var image = Analyze(new SimpleRendererClass { Symbol = fill }).Descendants(Sld + "OnlineResource").Single().Attribute(Xlink + "href").Value;
+
+        using (var png = new Bitmap(Path.Combine(_tempDir, LayerName, image)))
+        {
+            Assert.Equal(Color.FromArgb(200, 10, 30).ToArgb(), png.GetPixel(0, 0).ToArgb());
+        }
+    }
+
+    [Fact]
     public void SymbolWithoutSldFormFailsWithoutStyle()
     {
         var hatch = new SimpleFillSymbolClass { Style = esriSimpleFillStyle.esriSFSCross };
