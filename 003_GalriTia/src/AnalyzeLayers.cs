@@ -200,11 +200,10 @@ namespace GalriTia
         //get a reference to the map held by the extension
         private bool GetMap()
         {
-            // Always reports success even if the extension holds no map, so myMap can be null
-            // after this returns.
+            // Reports success only when the extension holds a map.
             IRalteniaExtension ralteniaExtension = RalteniaExtension.GetExtension();
             myMap = ralteniaExtension.GetMap();
-            return true;
+            return myMap != null;
         }
 
         /// <summary>

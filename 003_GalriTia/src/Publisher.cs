@@ -55,13 +55,13 @@ namespace GalriTia
       /// <summary>
       /// Static, so the limit of one applies across every Publisher in the process: only one layer
       /// is projected at a time. The permit is taken in AcquireProjectSemaphoreTask and released in
-      /// ProjectTask, either in the geoprocess callback or on a start failure.
+      /// ProjectTask, either in the geoprocess callback or when the start fails or is cancelled.
       /// </summary>
       private static AsyncSemaphore projectSemaphore = new AsyncSemaphore(1);
       /// <summary>
       /// Static, so the limit of one applies across every Publisher: only one layer is packaged at
       /// a time. The permit is taken in AcquirePackageSemaphoreTask and released in
-      /// PackageLayerTask.
+      /// PackageLayerTask, which runs even for a cancelled job once the permit is taken.
       /// </summary>
       private static AsyncSemaphore packageSemaphore = new AsyncSemaphore(1);
 
@@ -121,7 +121,9 @@ namespace GalriTia
       /// Every step runs only if the step before it ran to completion and the shared token is not
       /// cancelled. Steps that return a Task are unwrapped so the next step waits for the
       /// geoprocess or web call itself, not just for the code that started it. OnExceptions sits
-      /// after each step so a fault sets the job to Error and cancels the remaining steps.
+      /// after each step so a fault sets the job to Error and cancels the remaining steps. The
+      /// steps that hold a semaphore permit are not bound to the token, so a job cancelled while
+      /// it waits for the permit or just after taking it still reaches the step that releases it.
       /// </summary>
       private void ProcessLayer()
       {
@@ -138,13 +140,13 @@ namespace GalriTia
          .ContinueWith(AcquirePackageSemaphoreTask, token, TaskContinuationOptions.OnlyOnRanToCompletion, uiSyncContext)
          .Unwrap()
          .OnExceptions(HandleTaskExceptions)
-         .ContinueWith(PackageLayerTask, token, TaskContinuationOptions.OnlyOnRanToCompletion, uiSyncContext)
+         .ContinueWith(PackageLayerTask, CancellationToken.None, TaskContinuationOptions.OnlyOnRanToCompletion, uiSyncContext)
          .Unwrap()
          .OnExceptions(HandleTaskExceptions)
          .ContinueWith(AcquireProjectSemaphoreTask, token, TaskContinuationOptions.OnlyOnRanToCompletion, uiSyncContext)
          .Unwrap()
          .OnExceptions(HandleTaskExceptions)
-         .ContinueWith(ProjectTask, token, TaskContinuationOptions.OnlyOnRanToCompletion, uiSyncContext)
+         .ContinueWith(ProjectTask, CancellationToken.None, TaskContinuationOptions.OnlyOnRanToCompletion, uiSyncContext)
          .Unwrap()
          .OnExceptions(HandleTaskExceptions)
          .ContinueWith(RepairGeometryTask, token, TaskContinuationOptions.OnlyOnRanToCompletion, uiSyncContext)
@@ -424,9 +426,8 @@ namespace GalriTia
       }
 
       /// <summary>
-      /// Fails a layer whose display name ends with a space, because ArcMap cannot project it.
-      /// Cancel only cancels the token, and execution carries on, so the layer-file geoprocess is
-      /// still started.
+      /// Fails a layer whose display name ends with a space, because ArcMap cannot project it: the
+      /// job is cancelled and no layer-file geoprocess is started.
       /// </summary>
       private Task<string> CreateLayerFileTask(Task previousTask)
       {
@@ -438,6 +439,7 @@ namespace GalriTia
                                                  MessageBoxButtons.OK, 
                                                  MessageBoxIcon.Error);
             this.Cancel(PublishJob.JobStatusId.Canceled);
+            tokenSource.Token.ThrowIfCancellationRequested();
          }
 
          LayerFileCreator layerFileCreator = new LayerFileCreator(tempDir);
@@ -472,7 +474,9 @@ namespace GalriTia
          try
          {
             logger.Trace("Start layer: " + this.publishJob.PolDatabaseName);
-            Task.Factory.StartNew(() => { layerFileCreator.CreateLayerFileAsync(publishJob.ClientDisplayName, publishJob.PolDatabaseName, GetFolderName()); }, tokenSource.Token, TaskCreationOptions.None, uiSyncContext);
+            // A start that throws, such as for a layer no longer in the map, fails the step.
+            Task.Factory.StartNew(() => { layerFileCreator.CreateLayerFileAsync(publishJob.ClientDisplayName, publishJob.PolDatabaseName, GetFolderName()); }, tokenSource.Token, TaskCreationOptions.None, uiSyncContext)
+               .ContinueWith(started => tcs.TrySetException(started.Exception.InnerExceptions), TaskContinuationOptions.OnlyOnFaulted);
          }
          catch (Exception ex)
          {
@@ -484,7 +488,8 @@ namespace GalriTia
 
       /// <summary>
       /// This runs while holding projectSemaphore. Every path must release it exactly once: in the
-      /// callback's finally block, or in the catch when the start fails.
+      /// callback's finally block, in the continuation when the started task throws or never runs
+      /// for a cancelled job, or in the catch when the start can't be queued.
       /// </summary>
       private Task<string> ProjectTask(Task previousTask)
       {
@@ -534,7 +539,13 @@ namespace GalriTia
             // The WKT for the geographic WGS 84 coordinate system is the target of the
             // reprojection. GeoTransformation from the job handles any datum shift.
             string projection = "GEOGCS['GCS_WGS_1984',DATUM['D_WGS_1984',SPHEROID['WGS_1984',6378137.0,298.257223563]],PRIMEM['Greenwich',0.0],UNIT['Degree',0.0174532925199433],METADATA['World',-180.0,-90.0,180.0,90.0,0.0,0.0174532925199433,0.0,1262]]";
-            Task.Factory.StartNew(() => { projector.ProjectAsync(publishJob.ClientDisplayName, shapefile, projection, publishJob.GeoTransformation); }, tokenSource.Token, TaskCreationOptions.None, uiSyncContext);
+            Task.Factory.StartNew(() => { projector.ProjectAsync(publishJob.ClientDisplayName, shapefile, projection, publishJob.GeoTransformation); }, tokenSource.Token, TaskCreationOptions.None, uiSyncContext)
+               .ContinueWith(started =>
+               {
+                  projector.ProjectExecuted -= projectExecutedDelegate;
+                  if (started.IsCanceled ? tcs.TrySetCanceled() : tcs.TrySetException(started.Exception.InnerExceptions))
+                     projectSemaphore.Release();
+               }, TaskContinuationOptions.NotOnRanToCompletion);
          }
          catch (Exception ex)
          {
@@ -585,7 +596,8 @@ namespace GalriTia
       /// <summary>
       /// Packages tempDir\PolDatabaseName.lyr into a .lpk beside it. The file names must match
       /// those used by CreateLayerFileTask and BundleFiles. This runs while holding
-      /// packageSemaphore, which is released once in the callback or in the catch.
+      /// packageSemaphore, which is released once: in the callback, in the continuation when the
+      /// started task throws or never runs for a cancelled job, or in the catch.
       /// </summary>
       private Task<string> PackageLayerTask(Task previousTask)
       {
@@ -627,7 +639,13 @@ namespace GalriTia
          var layer = tempDir + @"\" + publishJob.PolDatabaseName;
          try
          {
-            Task.Factory.StartNew(() => { layerPackager.PackageLayerAsync(layer + ".lyr", layer + ".lpk", "PRESERVE", "CONVERT_ARCSDE", "#", "ALL", "ALL", "CURRENT"); }, tokenSource.Token, TaskCreationOptions.None, uiSyncContext);
+            Task.Factory.StartNew(() => { layerPackager.PackageLayerAsync(layer + ".lyr", layer + ".lpk", "PRESERVE", "CONVERT_ARCSDE", "#", "ALL", "ALL", "CURRENT"); }, tokenSource.Token, TaskCreationOptions.None, uiSyncContext)
+               .ContinueWith(started =>
+               {
+                  layerPackager.PackageLayerExecuted -= packageLayerExecutedDelegate;
+                  if (started.IsCanceled ? tcs.TrySetCanceled() : tcs.TrySetException(started.Exception.InnerExceptions))
+                     packageSemaphore.Release();
+               }, TaskContinuationOptions.NotOnRanToCompletion);
          }
          catch (Exception ex)
          {

@@ -5,6 +5,7 @@ using ESRI.ArcGIS.Carto;
 using GalriTia;
 using GalriTia.Model;
 using GalriTia.Utility;
+using GalriTia.ViewModel;
 using Utilities;
 using Xunit;
 
@@ -86,6 +87,22 @@ public class GalriTiaTests
         new AnalyzeLayers().TestAndAddToList(outer, list);
 
         Assert.Equal(new[] { "Sde:True:False", "Hidden:False:True" }, list.Select(l => l.LayerName + ":" + l.IsVisible + ":" + l.IsSupported));
+    }
+
+    [Fact]
+    public void ClearingTheChosenMapLayerClearsTheLayersClientDisplayName()
+    {
+        var viewModel = new JallenexLayerViewModel(new JallenexLayer());
+        viewModel.SelectedEsriLayer = new EsriLayer(new NoTransformations()) { LayerName = "Parcels" };
+        Assert.Equal(new object[] { "Default", "Parcels" }, new object[] { viewModel.SelectedGeoTransformation, viewModel.Model.ClientDisplayName });
+
+        viewModel.SelectedEsriLayer = null;
+        Assert.Equal(new object[] { "", null }, new object[] { viewModel.SelectedGeoTransformation, viewModel.Model.ClientDisplayName });
+    }
+
+    private class NoTransformations : IAnalyzeLayers
+    {
+        public ICollection<string> GetGeoTransformations(string layerName) { return new List<string>(); }
     }
 
     private class OtherLayer : ILayer

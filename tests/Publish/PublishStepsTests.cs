@@ -91,13 +91,15 @@ public class PublishStepsTests : IDisposable
     }
 
     [Fact]
-    public void RepairingAMissingShapefileFailsWithTheToolsError()
+    public void RepairingAMissingShapefileFailsWithTheToolsErrorOnEachRun()
     {
         var repairer = new GeometryRepairer();
-        var missing = _tempDir + "\\" + _name + ".shp";
-        var result = Run(h => repairer.RepairGeometryExecuted += h, () => repairer.RepairGeometryAsync(missing, "DELETE_NULL")).GPResult;
-        Assert.Equal(esriJobStatus.esriJobFailed, result.Status);
-        Assert.Contains(missing, Errors(result).First());
+        foreach (var missing in new[] { _tempDir + "\\" + _name + ".shp", _tempDir + "\\other.shp" })
+        {
+            var result = Run(h => repairer.RepairGeometryExecuted += h, () => repairer.RepairGeometryAsync(missing, "DELETE_NULL")).GPResult;
+            Assert.Equal(esriJobStatus.esriJobFailed, result.Status);
+            Assert.Contains(missing, Errors(result).First());
+        }
     }
 
     [Fact]
@@ -119,6 +121,22 @@ public class PublishStepsTests : IDisposable
         var error = Assert.Throws<Exception>(() => new Zipper(_tempDir).Zip(_name, _tempDir + "\\" + _name, true, false, _tempDir + "\\" + _name));
         Assert.Equal("Missing shape files", error.Message);
         Assert.False(File.Exists(_tempDir + "\\" + _name + ".Zip"));
+    }
+
+    [Fact]
+    public void OneZipperZipsEachLayersOwnShapefiles()
+    {
+        var zipper = new Zipper(_tempDir);
+        foreach (var layer in new[] { "first", "second" })
+        {
+            var shapeDir = Directory.CreateDirectory(_tempDir + "\\" + layer + "\\shapeData").FullName;
+            foreach (var part in new[] { ".dbf", ".prj", ".shp", ".shx" })
+                File.WriteAllText(shapeDir + "\\" + layer + part, "x");
+
+            zipper.Zip(layer, _tempDir + "\\" + layer, true, false, _tempDir + "\\" + layer);
+            using (var zip = Ionic.Zip.ZipFile.Read(_tempDir + "\\" + layer + ".Zip"))
+                Assert.All(zip.EntryFileNames, x => Assert.StartsWith("vector_data/" + layer + ".", x));
+        }
     }
 
     /// <summary>

@@ -84,18 +84,20 @@ namespace GalriTia.Model
 
         private void OnLogoutCompleted(object sender, Web.EventArgs.LogoutCompletedEventArgs e)
         {
-            // The synchronous logout also fires LogoutCompleted, so the last callback passed to
-            // the async Logout runs again then.
-            if (logoutCallback != null)
+            // The synchronous logout also fires LogoutCompleted, so the callback passed to the
+            // async Logout is cleared once it has run.
+            var callback = logoutCallback;
+            logoutCallback = null;
+            if (callback != null)
             {
                 if (true == e.success)
                 {
                     // Empty strings, not null, mean success.
-                    logoutCallback(string.Empty, string.Empty);
+                    callback(string.Empty, string.Empty);
                 }
                 else
                 {
-                    logoutCallback(e.error_code, e.user_message);
+                    callback(e.error_code, e.user_message);
                 }
             }
         }
@@ -103,14 +105,14 @@ namespace GalriTia.Model
         private Task<bool> LogoutTask(string key)
         {
             var tcs = new TaskCompletionSource<bool>();
-            // This lambda is never removed, so every synchronous logout adds another handler to
-            // the web service.
-            webService.LogoutCompleted += (sender, e) =>
+            // The handler removes itself, so each synchronous logout leaves no handler behind.
+            EventHandler<Web.EventArgs.LogoutCompletedEventArgs> logoutCompleted = null;
+            logoutCompleted = (sender, e) =>
             {
-                // TrySetResult lets later events for handlers that are already complete be ignored
-                // without throwing.
+                webService.LogoutCompleted -= logoutCompleted;
                 tcs.TrySetResult(e.success);
             };
+            webService.LogoutCompleted += logoutCompleted;
             webService.LogoutAsync(key);
             return tcs.Task;
         }

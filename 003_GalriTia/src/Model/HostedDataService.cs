@@ -153,26 +153,26 @@ namespace GalriTia.Model
         {
             if (e.success)
             {
-                // Only the first layer of the result is read. If the list is empty, MoveNext
-                // returns false and Current is not set, so reading its fields below fails.
+                // Only the first layer of the result is read, and an empty list reads none.
                 IEnumerator<Web.Messages.JallenexLayer> layers = e.result.layers.GetEnumerator();
 
-                layers.MoveNext();
-
-                // This object is built but never handed on; only e.result reaches the callback.
-                var layer = new JallenexLayer
+                if (layers.MoveNext())
                 {
-                    Configured = layers.Current.configured,
-                    DisplayName = layers.Current.display_name,
-                    ClientDisplayName = layers.Current.client_display_name,
-                    LayerName = layers.Current.layer_name,
-                    LastPublished = layers.Current.last_published,
-                    PercentageImported = layers.Current.percentage_imported,
-                    PublishedId = layers.Current.published_id,
-                    ShapeType = layers.Current.shape_type,
-                    StagingId = layers.Current.staging_id,
-                    Status = layers.Current.status
-                };
+                    // This object is built but never handed on; only e.result reaches the callback.
+                    var layer = new JallenexLayer
+                    {
+                        Configured = layers.Current.configured,
+                        DisplayName = layers.Current.display_name,
+                        ClientDisplayName = layers.Current.client_display_name,
+                        LayerName = layers.Current.layer_name,
+                        LastPublished = layers.Current.last_published,
+                        PercentageImported = layers.Current.percentage_imported,
+                        PublishedId = layers.Current.published_id,
+                        ShapeType = layers.Current.shape_type,
+                        StagingId = layers.Current.staging_id,
+                        Status = layers.Current.status
+                    };
+                }
 
                 getStatusCallback(e.result, e.error_code, e.user_message);
             }

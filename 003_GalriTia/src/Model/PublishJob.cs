@@ -445,9 +445,16 @@ namespace GalriTia.Model
             // Cancel does nothing once the job is in an end state.
             if (true == IsActive())
             {
-                // Before Publish has been called, publisher is null, so this throws
-                // NullReferenceException for a job that is not yet in an end state.
-                publisher.Cancel(JobStatusId.Canceled);
+                // Before Publish has been called there is no publisher, and the job is only
+                // marked canceled.
+                if (publisher == null)
+                {
+                    StatusId = JobStatusId.Canceled;
+                }
+                else
+                {
+                    publisher.Cancel(JobStatusId.Canceled);
+                }
             }
         }
 

@@ -44,18 +44,18 @@ namespace GalriTia.Publish
         {
             // Analyze the features in the layer
             var task = System.Threading.Tasks.Task.Factory.StartNew(() => new AnalyzeLayer.AnalyzeLayer(logger, tempDir).Analyze(layerName), System.Threading.Tasks.TaskCreationOptions.None);
-            // The event fires only when Analyze returns normally. If it throws, no event is
-            // raised. Success is true only for a return code of 0, and Result is left unset.
+            // The event fires whether Analyze returns or throws. Success is true only for a
+            // return code of 0, so a thrown exception reports failure, and Result is left unset.
             // Handlers may run off the UI thread.
             task.ContinueWith(previousTask =>
                 {
+                    var code = previousTask.Exception == null ? previousTask.Result : -1;
                     if (this.AnalyzeLayerExecuted != null)
                     {
-                        var code = previousTask.Result;
                         var eventArgs = new AnalyzeLayerEventArgs() { Success = code == 0 };
                         this.AnalyzeLayerExecuted(this, eventArgs);
                     }
-                }, System.Threading.Tasks.TaskContinuationOptions.OnlyOnRanToCompletion
+                }
             );
         }
 

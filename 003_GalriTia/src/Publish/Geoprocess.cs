@@ -14,8 +14,8 @@ namespace GalriTia.Publish
 
     /// <summary>
     /// Runs a geoprocessing tool and raises GeoprocessExecuted when it finishes or fails to launch.
-    /// Geoprocessor handlers are attached only in the constructor and detached after the first
-    /// completion, so an instance reports completion for one asynchronous run.
+    /// Geoprocessor handlers are attached in the constructor and detached after each completion;
+    /// each run attaches the completion handler again, so an instance reports every run.
     /// </summary>
     public class Geoprocess
     {
@@ -58,6 +58,8 @@ namespace GalriTia.Publish
         public void ExecuteAsync(IGPProcess tool)
         {
             _tool = tool;
+            _geoprocessor.ToolExecuted -= GeoprocessingToolExecuted;
+            _geoprocessor.ToolExecuted += GeoprocessingToolExecuted;
             bool hasError = false;
             try
             {
@@ -90,6 +92,8 @@ namespace GalriTia.Publish
         public void Execute(IGPProcess tool)
         {
             _tool = tool;
+            _geoprocessor.ToolExecuted -= GeoprocessingToolExecuted;
+            _geoprocessor.ToolExecuted += GeoprocessingToolExecuted;
             try
             {
                 _logger.Trace("Launching a tool asynchronously: " + _tool.ToolName);

@@ -54,8 +54,9 @@ namespace GalriTia.Publish
             catch (Exception ex)
             {
                 _logger.Error("Launching 'Project' tool asynchronously failed", ex);
-                // Launch failures are logged and rethrown; failures during projection come back
-                // through ProjectExecuted.
+                // Launch failures detach the handler, are logged and rethrown; failures during
+                // projection come back through ProjectExecuted.
+                _geoprocess.GeoprocessExecuted -= OnProjectExecuted;
                 throw;
             }
         }

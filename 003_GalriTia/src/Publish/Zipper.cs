@@ -15,8 +15,8 @@ namespace GalriTia.Publish
         private ILogger logger;
 
         /// <summary>
-        /// shapeFound and shapeDir are cached for the whole instance, so a Zipper finds the shape
-        /// folder once and reuses it on every later Zip call.
+        /// shapeFound and shapeDir hold the shape folder found by one search; each Zip call clears
+        /// them, so it searches below its own shape folder path.
         /// </summary>
         private String tempDir;
         private string fileDir;
@@ -72,6 +72,8 @@ namespace GalriTia.Publish
 
                  if (includeData)
                  {
+                     this.shapeFound = false;
+                     this.shapeDir = null;
                      var shapeDir = GetShapeDirectory(shapefolderpath);
 
                      var directoryInformation = new DirectoryInfo(shapeDir);
@@ -110,6 +112,10 @@ namespace GalriTia.Publish
                  logger.Error(String.Format("Error creating zip file '{0}'", fileName), ex);
                  throw;
              }
+             finally
+             {
+                 zip.Dispose();
+             }
             return zipFileSize;
 
         }
@@ -120,7 +126,7 @@ namespace GalriTia.Publish
         /// </summary>
         private string GetShapeDirectory(string dir)
         {
-            // Once a match is found, further calls and deeper recursion return the cached shapeDir
+            // Once a match is found, deeper recursion in the same search returns the found shapeDir
             // at once.
             if (!shapeFound)
             {

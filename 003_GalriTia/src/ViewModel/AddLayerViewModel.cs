@@ -495,8 +495,8 @@ namespace GalriTia.ViewModel
         }
 
         /// <summary>
-        /// Dereferences _selectedEsriLayer, so a layer must be selected. The entered name is used
-        /// as both the display name and the database name.
+        /// Dereferences _selectedEsriLayer, so a layer must be selected. The entered name is the
+        /// display name, and its database form, the one checked for use, is the database name.
         /// </summary>
         private void OnOk()
         {
@@ -509,7 +509,7 @@ namespace GalriTia.ViewModel
 
                 ClientDisplayName = _selectedEsriLayer.LayerName,
                 PolDisplayName = ConnectLayerName,
-                PolDatabaseName = ConnectLayerName,
+                PolDatabaseName = LayerNameFixerUpper.DisplayNameToJallenexDatabaseName(ConnectLayerName),
 
                 Data = true,
                 Symbology = true,

@@ -151,9 +151,8 @@ namespace GalriTia.ViewModel
                 RaisePropertyChanged(SelectedGeoTransformationPropertyName);
 
                 // The display name is taken from the chosen local layer, not from the
-                // transformation. Reaching this while no layer is selected throws a
-                // NullReferenceException.
-                Model.ClientDisplayName = _selectedEsriLayer.LayerName;
+                // transformation; with no layer selected it is cleared.
+                Model.ClientDisplayName = _selectedEsriLayer?.LayerName;
             }
         }
 
