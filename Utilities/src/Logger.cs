@@ -23,14 +23,14 @@ namespace Utilities
 
         public Logger()
         {
-            var configuation = new LoggingConfiguration();
-            var information = new ApplicationInfo();
+            var configuration = new LoggingConfiguration();
+            var applicationInfo = new ApplicationInfo();
 
-            SetUpLoggerTarget(configuation, information);
+            SetUpLoggerTarget(configuration, applicationInfo);
 
             // Assigning LogManager.Configuration replaces the process-wide NLog setup, so every
             // new Logger resets configuration for all loggers.
-            LogManager.Configuration = configuation;
+            LogManager.Configuration = configuration;
             _innerLogger = LogManager.GetLogger(LoggerName);
         }
 
