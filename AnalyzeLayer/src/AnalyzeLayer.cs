@@ -64,10 +64,10 @@ namespace AnalyzeLayer
 
         public Stream GetSldStream(string sldDir)
         {
-            var returnStream = sldDir + "\\style.sld";
+            var sldFilePath = sldDir + "\\style.sld";
             // FileMode.Create overwrites a style already there; the caller must dispose the
             // stream.
-            return new FileStream(returnStream, FileMode.Create);
+            return new FileStream(sldFilePath, FileMode.Create);
         }
     }
 }
