@@ -19,7 +19,7 @@ namespace AnalyzeLayer
         /// Reading this property advances the counter, so each read names a new file; read it once
         /// per image.
         /// </summary>
-        public int ImageCount
+        public int NextImageNumber
         {
             get
             {
@@ -47,7 +47,7 @@ namespace AnalyzeLayer
 
             Font font = new Font(fontFamily, fontSize);
 
-            imagePath = folder + "\\image_" + ImageCount.ToString() + ".png";
+            imagePath = folder + "\\image_" + NextImageNumber.ToString() + ".png";
 
             Color backgroundColor = Color.White;
             Color textColor = GetColorFromCharacterMarkerSymbol(symbol);
@@ -55,8 +55,6 @@ namespace AnalyzeLayer
             SolidBrush backgroundBrush = new SolidBrush(backgroundColor);
             SolidBrush textColorBrush = new SolidBrush(textColor);
             Rectangle ImageSize = new Rectangle(new Point(0, 0), new Size(width, height));
-            StringFormat fmt = new StringFormat(StringFormatFlags.NoClip);
-            StringFormat drawFormat = new StringFormat(fmt);
 
             graphics.FillRectangle(backgroundBrush, ImageSize);
             // The small negative offset shifts the glyph up and left to fit the bitmap; changing
@@ -75,8 +73,6 @@ namespace AnalyzeLayer
             }
             finally
             {
-                drawFormat.Dispose();
-                fmt.Dispose();
                 textColorBrush.Dispose();
                 backgroundBrush.Dispose();
                 font.Dispose();
@@ -91,7 +87,7 @@ namespace AnalyzeLayer
         {
             if (symbol == null) throw new ArgumentNullException("symbol");
 
-            IPictureDisp disp = symbol.Picture as IPictureDisp;
+            IPictureDisp disp = symbol.Picture;
             IntPtr hbitmap = (IntPtr)disp.Handle;
             Bitmap bitmap = Bitmap.FromHbitmap(hbitmap);
 
@@ -101,7 +97,7 @@ namespace AnalyzeLayer
                 bitmap.MakeTransparent(MsColorFromESRI(symbol.BitmapTransparencyColor));
             }
 
-            string imagePath = folder + "\\image_" + ImageCount + ".png";
+            string imagePath = folder + "\\image_" + NextImageNumber + ".png";
             SavePng(bitmap, imagePath);
 
             return imagePath;
@@ -113,10 +109,7 @@ namespace AnalyzeLayer
 
             Color backgroundColor = MsColorFromESRI(symbol.BackgroundColor);
 
-            string transparencyColorHex = GetColorString(symbol.BitmapTransparencyColor);
-            string bgColorhex = GetColorString(symbol.BackgroundColor);
-
-            IPictureDisp disp = symbol.Picture as IPictureDisp;
+            IPictureDisp disp = symbol.Picture;
             IntPtr hbitmap = (IntPtr)disp.Handle;
             Bitmap bitmap = Bitmap.FromHbitmap(hbitmap);
 
@@ -142,7 +135,7 @@ namespace AnalyzeLayer
                 bitmap.MakeTransparent(MsColorFromESRI(symbol.BitmapTransparencyColor));
             }
 
-            imgPath = folder + "\\image_" + ImageCount.ToString() + ".png";
+            imgPath = folder + "\\image_" + NextImageNumber.ToString() + ".png";
             SavePng(bitmap, imgPath);
             bitmap.Dispose();
             return imgPath;
@@ -154,7 +147,7 @@ namespace AnalyzeLayer
 
             Color backgroundColor = MsColorFromESRI(symbol.BackgroundColor);
 
-            IPictureDisp disp = symbol.Picture as IPictureDisp;
+            IPictureDisp disp = symbol.Picture;
             IntPtr hbitmap = (IntPtr)disp.Handle;
             Bitmap bitmap = Bitmap.FromHbitmap(hbitmap);
 
@@ -164,7 +157,7 @@ namespace AnalyzeLayer
                 bitmap.MakeTransparent(MsColorFromESRI(symbol.BitmapTransparencyColor));
             }
 
-            imgPath = folder + "\\image_" + ImageCount.ToString() + ".png";
+            imgPath = folder + "\\image_" + NextImageNumber.ToString() + ".png";
             SavePng(bitmap, imgPath);
             return imgPath;
         }
@@ -181,19 +174,6 @@ namespace AnalyzeLayer
             }
         }
 
-        private static string PadDigits(string value)
-        {
-            string retVal = value;
-            // A single hex digit gets a leading zero, so 10 becomes "0A" and every channel stays
-            // two digits wide.
-            if (retVal.Length == 1)
-            {
-                retVal = retVal.Insert(0, "0");
-            }
-
-            return retVal;
-        }
-
         private Color MsColorFromESRI(IColor color)
         {
             IRgbColor rgb = new RgbColorClass();
@@ -204,33 +184,6 @@ namespace AnalyzeLayer
             int blue = rgb.Blue;
 
             return Color.FromArgb(red, green, blue);
-        }
-
-        private string GetColorString(IColor color)
-        {
-            string colorString;
-            // A null colour and a fully transparent colour both give an empty string.
-            if (color == null)
-            {
-                colorString = string.Empty;
-            }
-            else if (color.Transparency == 0)
-            {
-                colorString = string.Empty;
-            }
-            else
-            {
-                IRgbColor rgb = new RgbColorClass();
-                rgb.RGB = color.RGB;
-
-                string red = PadDigits(rgb.Red.ToString("X"));
-                string green = PadDigits(rgb.Green.ToString("X"));
-                string blue = PadDigits(rgb.Blue.ToString("X"));
-
-                colorString = "#" + red + green + blue;
-            }
-
-            return colorString;
         }
 
         private Color GetColorFromCharacterMarkerSymbol(ICharacterMarkerSymbol markerSymbol)
