@@ -67,7 +67,6 @@ namespace GalriTia
 
       public Publisher()
       {
-         string uId = Guid.NewGuid().ToString();
          this.logger = ServiceLocator.Current.GetInstance<ILogger>();
          DirectoryManager directoryManager = ServiceLocator.Current.GetInstance<DirectoryManager>();
          this.tempDir = directoryManager.GetTempDir();
@@ -388,7 +387,7 @@ namespace GalriTia
                   publishJob.StatusId = PublishJob.JobStatusId.LayerRepaired;
                   logger.Trace("Layer repaired");
                   // The first warning is picked out here, and all messages are logged.
-                  var warning = GetWarningMessage(e.GPResult);
+                  GetWarningMessage(e.GPResult);
                   tcs.SetResult(e.GPResult.GetOutput(0).GetAsText());
                }
                else
@@ -729,10 +728,10 @@ namespace GalriTia
             return tcs.Task;
          }
 
-         EventHandler<GeoprocessExecutedEventArgs> extractPackageExecutedDelegate = null;
-         extractPackageExecutedDelegate = (object sender, GeoprocessExecutedEventArgs e) =>
+         EventHandler<GeoprocessExecutedEventArgs> createShapefileExecutedDelegate = null;
+         createShapefileExecutedDelegate = (object sender, GeoprocessExecutedEventArgs e) =>
          {
-            shapefileCreator.CreateShapefileExecuted -= extractPackageExecutedDelegate;
+            shapefileCreator.CreateShapefileExecuted -= createShapefileExecutedDelegate;
             try
             {
                if (e.GPResult.Status == esriJobStatus.esriJobSucceeded)
@@ -754,7 +753,7 @@ namespace GalriTia
             }
          };
 
-         shapefileCreator.CreateShapefileExecuted += extractPackageExecutedDelegate;
+         shapefileCreator.CreateShapefileExecuted += createShapefileExecutedDelegate;
          publishJob.StatusId = PublishJob.JobStatusId.CreatingShapefile;
          // Dots are replaced in the whole path, including any dots in tempDir, so the folder path
          // can differ from the one GetFolderName returns.
@@ -782,19 +781,19 @@ namespace GalriTia
       {
          token.ThrowIfCancellationRequested();
 
-         string download_name;
-         string download_pol_database_name;
+         string folderName;
+         string polDatabaseName;
 
          publishJob.StatusId = PublishJob.JobStatusId.Bundling;
          // Move files to file folder
-         download_pol_database_name = this.publishJob.PolDatabaseName;
-         download_name = this.GetFolderName();
-         string downloadLayerFile = tempDir + @"\" + download_pol_database_name + ".lyr";
-         string downloadDataFile = tempDir + @"\" + download_pol_database_name + ".lpk";
-         string movedLayerFile = download_name + @"\" + download_pol_database_name + ".lyr";
-         string movedDataFile = download_name + @"\" + download_pol_database_name + ".lpk";
-         MoveFile(downloadLayerFile, movedLayerFile);
-         MoveFile(downloadDataFile, movedDataFile);
+         polDatabaseName = this.publishJob.PolDatabaseName;
+         folderName = this.GetFolderName();
+         string layerFile = tempDir + @"\" + polDatabaseName + ".lyr";
+         string dataFile = tempDir + @"\" + polDatabaseName + ".lpk";
+         string movedLayerFile = folderName + @"\" + polDatabaseName + ".lyr";
+         string movedDataFile = folderName + @"\" + polDatabaseName + ".lpk";
+         MoveFile(layerFile, movedLayerFile);
+         MoveFile(dataFile, movedDataFile);
 
          publishJob.StatusId = PublishJob.JobStatusId.Bundled;
          logger.Trace("Files bundled: " + this.publishJob.ClientDisplayName);
@@ -1032,7 +1031,6 @@ namespace GalriTia
       /// </summary>
       private Task CancelJobTask(string jobId)
       {
-         var token = tokenSource.Token;
          HostedDataWebService service = new HostedDataWebService();
          TaskCompletionSource<CancelJobResult> tcs = new TaskCompletionSource<CancelJobResult>();
 
@@ -1070,20 +1068,20 @@ namespace GalriTia
       /// <summary>
       /// Replaces any existing destination file. A missing source is logged and skipped.
       /// </summary>
-      private void MoveFile(string sourceFile1, string destinationFile1)
+      private void MoveFile(string sourceFile, string destinationFile)
       {
-         if (System.IO.File.Exists(sourceFile1))
+         if (System.IO.File.Exists(sourceFile))
          {
             // Delete the destination if it exists.
-            if (System.IO.File.Exists(destinationFile1))
-               System.IO.File.Delete(destinationFile1);
+            if (System.IO.File.Exists(destinationFile))
+               System.IO.File.Delete(destinationFile);
 
             //Move the file.
-            System.IO.File.Move(sourceFile1, destinationFile1);
+            System.IO.File.Move(sourceFile, destinationFile);
          }
          else 
          {
-            logger.Info(string.Format("MoveFile: {0} does not exist.", sourceFile1));
+            logger.Info(string.Format("MoveFile: {0} does not exist.", sourceFile));
          }
       }
   }
