@@ -46,8 +46,6 @@ namespace GalriTia.Model
             // If it is called on a thread that the completion event needs, this Wait never
             // returns.
             logoutTask.Wait();
-
-            var result = logoutTask.Result;
         }
         #endregion
 

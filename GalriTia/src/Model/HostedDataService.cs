@@ -107,20 +107,20 @@ namespace GalriTia.Model
 
                 // An empty layer list from the service gives an empty, non-null collection to the
                 // callback.
-                foreach (var t in e.layers)
+                foreach (var webLayer in e.layers)
                 {
                     var layer = new JallenexLayer
                     {
-                        Configured = t.configured,
-                        LastPublished = t.last_published,
-                        DisplayName = t.display_name,
-                        ClientDisplayName = t.client_display_name,
-                        LayerName = t.layer_name,
-                        PercentageImported = t.percentage_imported,
-                        PublishedId = t.published_id,
-                        ShapeType = t.shape_type,
-                        StagingId = t.staging_id,
-                        Status = t.status
+                        Configured = webLayer.configured,
+                        LastPublished = webLayer.last_published,
+                        DisplayName = webLayer.display_name,
+                        ClientDisplayName = webLayer.client_display_name,
+                        LayerName = webLayer.layer_name,
+                        PercentageImported = webLayer.percentage_imported,
+                        PublishedId = webLayer.published_id,
+                        ShapeType = webLayer.shape_type,
+                        StagingId = webLayer.staging_id,
+                        Status = webLayer.status
                     };
                     // Layers without a display name fall back to their layer name, so lists never
                     // show a blank entry when a layer name exists.
@@ -261,7 +261,7 @@ namespace GalriTia.Model
         {
             if (e.success)
             {
-                var uploadResult = new ValidationResult
+                var validationResult = new ValidationResult
                 {
                     CustomerId = e.result.customer_id,
                     Data = e.result.data,
@@ -275,7 +275,7 @@ namespace GalriTia.Model
                     UserId = e.result.user_id
                 };
 
-                notifyFinishedCallback(uploadResult, e.error_code, e.user_message);
+                notifyFinishedCallback(validationResult, e.error_code, e.user_message);
             }
             else if (e.error_code == "FWK-1012") // 1012 for invalid licensing
             {                
@@ -296,7 +296,7 @@ namespace GalriTia.Model
         {
             if (e.success)
             {
-                var uploadResult = new SubmitJobResult
+                var submitJobResult = new SubmitJobResult
                 {
                     CustomerId = e.result.customer_id,
                     Data = e.result.data,
@@ -309,7 +309,7 @@ namespace GalriTia.Model
                     UserId = e.result.user_id
                 };
 
-                submitJobCallback(uploadResult, e.error_code, e.user_message);
+                submitJobCallback(submitJobResult, e.error_code, e.user_message);
             }
             else if (e.error_code == "FWK-1012") // 1012 for invalid licensing
             {

@@ -50,14 +50,14 @@ namespace GalriTia.Model
                 var viewAllOrganizations = e.response.all_organizations;
                 var organizations = new List<Organization>();
 
-                foreach (var t in e.response.organizations)
+                foreach (var webOrganization in e.response.organizations)
                 {
                     // A child can only be expanded when the user may view all organizations; a
                     // parent seen without that right is shown as having no more children.
                     var organization = new Organization {
-                        CustomerId = t.customer_id,
-                        CustomerName = t.customer_name,
-                        HasMoreChildren = e.response.all_organizations && t.is_parent
+                        CustomerId = webOrganization.customer_id,
+                        CustomerName = webOrganization.customer_name,
+                        HasMoreChildren = e.response.all_organizations && webOrganization.is_parent
                     };
                     organizations.Add(organization);
                 }

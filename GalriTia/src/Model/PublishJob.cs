@@ -182,8 +182,7 @@ namespace GalriTia.Model
                 // example, "My Roads-2" becomes "My_Roads_2".
                 Regex reg = new Regex(@"[^A-Za-z0-9]+");
                 // A null value throws ArgumentNullException here.
-                string interim = reg.Replace(value, "_");
-                string newValue = interim;
+                string newValue = reg.Replace(value, "_");
                 // A name ending in "_clipped" in any case gets an "x" appended, so "Roads_Clipped"
                 // becomes "Roads_Clippedx".
                 if (newValue.ToUpper().EndsWith("_CLIPPED"))
