@@ -43,11 +43,11 @@ namespace GalriTia.Publish
 
         #endregion Constructors
 
-        #region Public Methods
+        #region Events
 
         public event EventHandler<GeoprocessExecutedEventArgs> GeoprocessExecuted;
 
-        #endregion Constructors
+        #endregion Events
 
         #region Public Methods
 

@@ -26,7 +26,7 @@ namespace GalriTia.Publish
 
             // A handler is added on every call and removed only when a run completes, so
             // overlapping calls stack handlers.
-            _geoprocess.GeoprocessExecuted += new EventHandler<GeoprocessExecutedEventArgs>(OnSaveToLayerFileExecuted);
+            _geoprocess.GeoprocessExecuted += OnSaveToLayerFileExecuted;
 
             _geoprocess.ExecuteAsync(_saveToLayerFile);
         }

@@ -37,7 +37,7 @@ namespace GalriTia.Publish
 
             // The handler must be attached before Execute, because the completion event can be
             // raised during that call.
-            _geoprocess.GeoprocessExecuted += new EventHandler<GeoprocessExecutedEventArgs>(OnPackageLayerExecuted);
+            _geoprocess.GeoprocessExecuted += OnPackageLayerExecuted;
 
             // packagelayer_management doesn't support ExecuteAsync()
             _geoprocess.Execute(_packageLayer);

@@ -31,7 +31,7 @@ namespace GalriTia.Publish
             {
                 _extractPackage = new ExtractPackage(package, outputFolder);
 
-                _geoprocess.GeoprocessExecuted += new EventHandler<GeoprocessExecutedEventArgs>(OnExtractPackageExecuted);
+                _geoprocess.GeoprocessExecuted += OnExtractPackageExecuted;
 
                 _geoprocess.ExecuteAsync(_extractPackage);
             }

@@ -43,7 +43,7 @@ namespace GalriTia.Publish
 
                 // The handler is attached before launching so that a fast completion is not
                 // missed.
-                _geoprocess.GeoprocessExecuted += new EventHandler<GeoprocessExecutedEventArgs>(OnProjectExecuted);
+                _geoprocess.GeoprocessExecuted += OnProjectExecuted;
 
                 _logger.Trace("Launching 'Project' tool asynchronously");
 

@@ -31,7 +31,7 @@ namespace GalriTia.Publish
             {
                 _featureClassToShapefile = new FeatureClassToShapefile(features, outputFolder);
 
-                _geoprocess.GeoprocessExecuted += new EventHandler<GeoprocessExecutedEventArgs>(OnCreateShapefileExecuted);
+                _geoprocess.GeoprocessExecuted += OnCreateShapefileExecuted;
 
                 _geoprocess.ExecuteAsync(_featureClassToShapefile);
             }

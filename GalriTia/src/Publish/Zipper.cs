@@ -37,7 +37,7 @@ namespace GalriTia.Publish
         /// Returns the size in bytes of the written zip; for example, a layer "Roads" is written as
         /// tempDir\Roads.Zip.
         /// </summary>
-        public long Zip(String layerName, String folderName, bool includeData, bool includeSymbology, String shapefolderpath)
+        public long Zip(String layerName, String folderName, bool includeData, bool includeSymbology, String shapeFolderPath)
         {
              long zipFileSize = 0;
 
@@ -48,8 +48,7 @@ namespace GalriTia.Publish
              // which is not an issue on local disks, but is on remote disks and we have that problem...
              zip.ParallelDeflateThreshold = -1;
 
-             var dir = folderName;        
-             var d = new DirectoryInfo(dir);
+             var folder = new DirectoryInfo(folderName);
 
              String fileName = tempDir + "\\" + layerName + ".Zip";    
 
@@ -59,12 +58,12 @@ namespace GalriTia.Publish
                  // searched.
                  if (includeSymbology)
                  {
-                     foreach (var file in d.GetFiles())
+                     foreach (var file in folder.GetFiles())
                      {
                          // The extension match is case-sensitive, so ".SLD" or ".PNG" is left out.
                          if (file.Extension == ".sld" || file.Extension == ".png")
                          {
-                             string filePath = dir + "\\" + file.Name;
+                             string filePath = folderName + "\\" + file.Name;
                              zip.AddFile(filePath, "symbology");
                          }
                      }
@@ -74,7 +73,7 @@ namespace GalriTia.Publish
                  {
                      this.shapeFound = false;
                      this.shapeDir = null;
-                     var shapeDir = GetShapeDirectory(shapefolderpath);
+                     var shapeDir = GetShapeDirectory(shapeFolderPath);
 
                      var directoryInformation = new DirectoryInfo(shapeDir);
 
@@ -133,21 +132,21 @@ namespace GalriTia.Publish
                 var directory = new DirectoryInfo(dir);
                 try
                 {
-                    foreach (var d in directory.GetDirectories())
+                    foreach (var subDirectory in directory.GetDirectories())
                     {
-                        foreach (var file in d.GetFiles())
+                        foreach (var file in subDirectory.GetFiles())
                         {
                             if (file.Extension == ".shp" || file.Extension == ".gdbtable")
                             {
                                 // A later matching folder in the same pass replaces an earlier
                                 // one, so the last match wins.
-                                shapeDir = dir + "\\" + d.Name;                            
+                                shapeDir = dir + "\\" + subDirectory.Name;                            
                                 shapeFound = true;
                             }
                         }
                         // The recursive result is discarded; it matters only through the shapeDir
                         // field it may set.
-                        GetShapeDirectory(dir + "\\" + d.Name);
+                        GetShapeDirectory(dir + "\\" + subDirectory.Name);
                     }
                 }
                 catch (Exception ex)
