@@ -90,7 +90,6 @@ namespace GalriTia
             var spRefFac = new SpatialReferenceEnvironment();
             // The target is always the WGS 1984 geographic system, built from its factory code.
             var geographicCoordinateSystem = spRefFac.CreateGeographicCoordinateSystem((int)ESRI.ArcGIS.Geometry.esriSRGeographicCSType.esriSRGeoCS_WGS1984);
-            var coordinateSystemName = geographicCoordinateSystem.Name;
             return GeoTransformationRetriever.GetTransformations(featureClass, geographicCoordinateSystem);
         }
 

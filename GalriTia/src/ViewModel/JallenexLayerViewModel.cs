@@ -16,7 +16,7 @@ namespace GalriTia.ViewModel
         public const string SelectedEsriLayerPropertyName = "SelectedEsriLayer";
         public const string ClientDisplayNamePropertyName = "ClientDisplayName";
         public const string SelectedGeoTransformationPropertyName = "SelectedGeoTransformation";
-        public const string GetTransformationsPropertyName = "GeoTransformations";
+        public const string GeoTransformationsPropertyName = "GeoTransformations";
         public const string GeoTransformationComboBoxEnabledPropertyName = "GeoTransformationComboBoxEnabled";
 
         private bool _isSelected = false;
@@ -121,7 +121,7 @@ namespace GalriTia.ViewModel
                 }
                 // GeoTransformations is rebuilt on every read, so bindings must be told to read it
                 // again after the layer changes.
-                RaisePropertyChanged(GetTransformationsPropertyName);
+                RaisePropertyChanged(GeoTransformationsPropertyName);
             }
         }
 

@@ -258,7 +258,7 @@ namespace GalriTia.Web
             req.AddParameter("key", key);
 
             // The extension version sets an explicit content length on the file part.
-            req.AddFile2("Filedata", filePath);
+            req.AddFileWithContentLength("Filedata", filePath);
 
             this.restClient.ExecuteAsync(req, UploadDataCallback);
         }

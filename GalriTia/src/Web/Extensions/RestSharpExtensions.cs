@@ -12,7 +12,7 @@ namespace GalriTia.Web.Extensions
         /// Adds a file part and then sets its content length from the file on disk. A missing path
         /// throws, and so does a name that matches no part.
         /// </summary>
-        public static IRestRequest AddFile2(this IRestRequest request, string name, string path)
+        public static IRestRequest AddFileWithContentLength(this IRestRequest request, string name, string path)
         {
             request.AddFile(name, path);
 
