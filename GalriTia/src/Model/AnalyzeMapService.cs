@@ -26,13 +26,13 @@ namespace GalriTia.Model
                 var layerObject = layerInfo[i];
                 // Each layer shares the same AnalyzeLayers instance, so it can look up its
                 // geo-transformations when asked.
-                var l = new EsriLayer(_analyzeLayers)
+                var esriLayer = new EsriLayer(_analyzeLayers)
                 {
                     LayerName = layerObject.LayerName,
                     IsVisible = layerObject.IsVisible,
                     IsSupported = layerObject.IsSupported
                 };
-                layers.Add(l);
+                layers.Add(esriLayer);
             }
 
             // The callback runs on the calling thread after the whole list is built, including
