@@ -386,7 +386,7 @@ namespace GalriTia
                {
                   publishJob.StatusId = PublishJob.JobStatusId.LayerRepaired;
                   logger.Trace("Layer repaired");
-                  // The first warning is picked out here, and all messages are logged.
+                  // Only for its logging: every message is logged at Warn level.
                   GetWarningMessage(e.GPResult);
                   tcs.SetResult(e.GPResult.GetOutput(0).GetAsText());
                }
